@@ -28,8 +28,8 @@ namespace Evvofen.Logging.Etw
         /// When the flag is true, the base EventSource throws if writing an event fails rather than
         /// ignoring the failure.
         /// </summary>
-        public SingletonEventSource(bool throwOnEventWriteErrors)
-            : base(throwOnEventWriteErrors)
+        public SingletonEventSource(bool runAsStandalone)
+            : base(runAsStandalone)
         {
 
         }

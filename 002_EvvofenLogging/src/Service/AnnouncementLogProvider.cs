@@ -15,7 +15,7 @@ namespace Evvofen.Logging.Service
         private readonly string queryStringFormat = string.Format(@"
 <QueryList>
   <Query Id='0'>
-    <Select Path='iedaudio-en54-announcement-log/Operational'>
+    <Select Path='evvofenaudio-en54-announcement-log/Operational'>
         *[System[TimeCreated[timediff(@SystemTime) &lt;= {0}] and
 (EventID={1} or EventID={2} or EventID={3} or EventID={4})]]
     </Select>

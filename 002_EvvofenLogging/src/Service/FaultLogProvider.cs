@@ -14,7 +14,7 @@ namespace Evvofen.Logging.Service
         private readonly string queryStringFormat = string.Format(@"
 <QueryList>
   <Query Id='0'>
-    <Select Path='iedaudio-en54-fault-log/Operational'>
+    <Select Path='evvofenaudio-en54-fault-log/Operational'>
         *[System[TimeCreated[timediff(@SystemTime) &lt;= {0}] and (EventID={1} or EventID={2})]]
     </Select>
   </Query>

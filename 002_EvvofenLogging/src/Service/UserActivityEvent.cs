@@ -33,7 +33,7 @@ namespace Evvofen.Logging.Service
                 "AllAlarmsSilenced",
                 "ZonesChanged",
                 "SystemReset",
-                "SystemShutown",
+                "SystemShutdown",
                 "SilenceAlertPressed",
                 "SilenceAlertExpired"
             };

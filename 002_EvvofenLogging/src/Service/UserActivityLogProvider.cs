@@ -13,7 +13,7 @@ namespace Evvofen.Logging.Service
         private readonly string queryStringFormat = @"
 <QueryList>
   <Query Id='0'>
-    <Select Path='iedaudio-en54-UserActivity/Operational'>
+    <Select Path='evvofenaudio-en54-UserActivity/Operational'>
         *[System[TimeCreated[timediff(@SystemTime) &lt;= {0}]]]
     </Select>
   </Query>

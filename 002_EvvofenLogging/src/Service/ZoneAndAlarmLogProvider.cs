@@ -16,7 +16,7 @@ namespace Evvofen.Logging.Service
         private readonly string zonesQueryStringFormat = string.Format(@"
 <QueryList>
   <Query Id='0'>
-    <Select Path='iedaudio-en54-zone-log/Operational'>
+    <Select Path='evvofenaudio-en54-zone-log/Operational'>
         *[System[TimeCreated[timediff(@SystemTime) &lt;= {0}] and (EventID={1})]]
     </Select>
   </Query>
@@ -31,7 +31,7 @@ namespace Evvofen.Logging.Service
         private readonly string alarmsQueryStringFormat = string.Format(@"
 <QueryList>
   <Query Id='0'>
-    <Select Path='iedaudio-en54-controller/Operational'>
+    <Select Path='evvofenaudio-en54-controller/Operational'>
         *[System[TimeCreated[timediff(@SystemTime) &lt;= {0}] and (EventID={1})]]
     </Select>
   </Query>
