@@ -93,6 +93,7 @@ namespace Evvofen.Logging.Helpers
 			ArchivedAnnouncementsViewModel.Reset(sourceIpAddress, initialFetchSize, periodicFetchSize, useCompression);		
 			ArchivedAlarms.Reset(ArchivedAlarms.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedAlarms.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
 			ArchivedZones.Reset(ArchivedZones.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedZones.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
+			ArchivedDataChangesViewModel.ArchivedDataChanges.Reset(ArchivedDataChanges.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedDataChanges.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
 			ArchivedUserActivity.Reset(ArchivedUserActivity.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedUserActivity.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));	   
         }
 	}

@@ -3,27 +3,29 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
-using System.ServiceModel.Web;
-using Evvofen.Logging.Service;
 using Newtonsoft.Json.Linq;
 
 namespace Evvofen.Logging.Tests
 {
     /// <summary>
-    /// The log web service hosted once for all tests on a free localhost port, over an event log
-    /// folder of this test run's own.
+    /// The controller's hosting, with the log web service, started once for all tests on a free
+    /// localhost port, over an event log folder and live lists of this test run's own.
     /// </summary>
     internal static class LogService
     {
         public static readonly string Address;
-        private static readonly WebServiceHost Host;
+        private static readonly Controller.Controller Controller;
 
         static LogService()
         {
-            Environment.SetEnvironmentVariable("EVENTLOG_FOLDER", Path.Combine(Path.GetTempPath(), "EvvofenLoggingTests", Guid.NewGuid().ToString()));
+            string folder = Path.Combine(Path.GetTempPath(), "EvvofenLoggingTests", Guid.NewGuid().ToString());
+            Environment.SetEnvironmentVariable("EVENTLOG_FOLDER", folder);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "faults.json"), "[{'id':'F2','description':'Line 4 open','firstOccurred':'2026-12-14T09:12:00'},{'id':'F1','description':'Amplifier hot'}]");
+            File.WriteAllText(Path.Combine(folder, "alarms.json"), "[{'id':'A1','description':'Evacuate','active':true,'activationTimestamp':'2026-12-14T09:20:00'}]");
+            File.WriteAllText(Path.Combine(folder, "zones.json"), "[{'id':'Z1','description':'Lobby','order':1,'faulted':true}]");
             Address = "localhost:" + FreePort();
-            Host = new WebServiceHost(new LogWebService(), new Uri("http://" + Address + "/log"));
-            Host.Open();
+            Controller = new Controller.Controller(Address, folder);
         }
 
         public static int FreePort()
