@@ -14,6 +14,7 @@ namespace Evvofen.Logging.Tests
     /// </summary>
     public class EvvofenNetEventListenerTests
     {
+        // Starts this run's own event log before any message is traced.
         private readonly string address = LogService.Address;
 
         private class Client : IEvvofenNetEventListenerServiceCallback
