@@ -117,6 +117,7 @@ namespace Microsoft.Diagnostics.Tracing
         internal static readonly List<EventListener> Listeners = new List<EventListener>();
 
         private readonly bool throwOnEventWriteErrors;
+        private readonly bool hasLoggedEvents;
         private readonly Dictionary<int, KeyValuePair<EventAttribute, ParameterInfo[]>> events =
             new Dictionary<int, KeyValuePair<EventAttribute, ParameterInfo[]>>();
 
@@ -131,6 +132,7 @@ namespace Microsoft.Diagnostics.Tracing
                 if (eventAttribute != null)
                 {
                     events[eventAttribute.EventId] = new KeyValuePair<EventAttribute, ParameterInfo[]>(eventAttribute, method.GetParameters());
+                    hasLoggedEvents |= IsLogged(eventAttribute.Channel);
                 }
             }
 
@@ -155,7 +157,7 @@ namespace Microsoft.Diagnostics.Tracing
         /// </summary>
         public bool IsEnabled()
         {
-            return events.Values.Any(e => IsLogged(e.Key.Channel)) || ListenersAt(EventLevel.LogAlways).Any();
+            return hasLoggedEvents || ListenersAt(EventLevel.LogAlways).Any();
         }
 
         public bool IsEnabled(EventLevel level, EventKeywords keywords, EventChannel channel)
