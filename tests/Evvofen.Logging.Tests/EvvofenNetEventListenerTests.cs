@@ -47,8 +47,10 @@ namespace Evvofen.Logging.Tests
             // Connect is one-way: trace until the listener forwards, so the client is known to be
             // registered.
             string probe;
+            var deadline = DateTime.Now.AddSeconds(10);
             do
             {
+                Assert.True(DateTime.Now < deadline, "client not registered");
                 EvvofenNetEventSource.Write.SentMessage(IPAddress.Loopback, 0, 0, 0, null);
             }
             while (!client.Messages.TryTake(out probe, TimeSpan.FromMilliseconds(200)));
