@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace Evvofen.Logging.Tests
@@ -18,6 +19,9 @@ namespace Evvofen.Logging.Tests
 
         static LogService()
         {
+            // The hosts hold pool threads in blocking waits: enough threads from the start keep
+            // the requests of tests running side by side from waiting for the pool to grow.
+            ThreadPool.SetMinThreads(32, 32);
             string folder = Path.Combine(Path.GetTempPath(), "EvvofenLoggingTests", Guid.NewGuid().ToString());
             Environment.SetEnvironmentVariable("EVENTLOG_FOLDER", folder);
             Directory.CreateDirectory(folder);

@@ -19,6 +19,25 @@ namespace Evvofen.Logging.Tests
     {
         private readonly string address = LogService.Address;
 
+        /// <summary>
+        /// Brings an await back to the dispatcher's thread, as WPF's own context does; Mono's
+        /// Dispatcher sets none.
+        /// </summary>
+        private class DispatcherContext : SynchronizationContext
+        {
+            private readonly Dispatcher dispatcher;
+
+            public DispatcherContext(Dispatcher dispatcher)
+            {
+                this.dispatcher = dispatcher;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
+            }
+        }
+
         [Fact]
         public async Task LiveListsAreReadFromTheControllerAndSortedById()
         {
@@ -142,11 +161,12 @@ namespace Evvofen.Logging.Tests
             var thread = new Thread(() =>
             {
                 dispatcher = Dispatcher.CurrentDispatcher;
+                SynchronizationContext.SetSynchronizationContext(new DispatcherContext(dispatcher));
                 faults = new ArchivedFaults(ArchivedFaults.BuildQuery(address, 60, false), ArchivedFaults.BuildQuery(address, 60, false)) { AutoUpdateFrequency = TimeSpan.FromMilliseconds(100) };
                 faults.AutoUpdate = true;
                 started.Set();
                 Dispatcher.Run();
-            });
+            }) { IsBackground = true };
             thread.Start();
             started.Wait();
             try
@@ -166,7 +186,9 @@ namespace Evvofen.Logging.Tests
             }
             finally
             {
-                dispatcher.InvokeShutdown();
+                // The dispatcher runs on, so that a fetch still under way ends and frees its
+                // connection.
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => faults.AutoUpdate = false));
             }
         }
     }
