@@ -7,8 +7,8 @@ namespace Evvofen.Logging.Etw.Listeners
 {
     /// <summary>
     /// One shared instance with single concurrency means WCF runs Connect and Disconnect one call
-    /// at a time. OnEventWritten runs on the event source's thread outside that guarantee, and it
-    /// touches the same list.
+    /// at a time. OnEventWritten runs on the event source's thread outside that guarantee, so every
+    /// use of the client list holds its lock.
     /// </summary>
     [ServiceBehavior(
         ConcurrencyMode = ConcurrencyMode.Single,
@@ -59,6 +59,7 @@ namespace Evvofen.Logging.Etw.Listeners
                     throw new NotImplementedException("Unknown ETW event!");
             }
             //Forward to all clients
+            lock (clients)
             for (int i = 0; i < clients.Count; i++)
             {
                 try
@@ -88,7 +89,7 @@ namespace Evvofen.Logging.Etw.Listeners
             // life of the session.
             IEvvofenNetEventListenerServiceCallback receivedClient =
                 OperationContext.Current.GetCallbackChannel<IEvvofenNetEventListenerServiceCallback>();
-            clients.Add(receivedClient);
+            lock (clients) clients.Add(receivedClient);
         }
 
         public void Disconnect()
@@ -97,7 +98,7 @@ namespace Evvofen.Logging.Etw.Listeners
                 OperationContext.Current.GetCallbackChannel<IEvvofenNetEventListenerServiceCallback>();
             // Removal depends on GetCallbackChannel returning an equal channel to the one added in
             // Connect.
-            clients.Remove(receivedClient);
+            lock (clients) clients.Remove(receivedClient);
         }
     }
 }
