@@ -13,13 +13,14 @@ namespace Evvofen.Logging.Etw
         /// instantiation has its own static field.
         /// </summary>
         private static T _Write;
+        private static readonly object _WriteLock = new object();
         public static T Write
         {
             get
             {
-                // Created lazily on first read with no lock, so two threads reading at once can
-                // each construct a T and one instance is then lost.
-                if (_Write == null) _Write = new T();
+                // Created lazily on first read under a lock, so two threads reading at once get
+                // the same instance.
+                lock (_WriteLock) if (_Write == null) _Write = new T();
                 return _Write;
             }
         }
