@@ -41,8 +41,8 @@ namespace Evvofen.Logging
             // enumeration.
             EventLogRecord record = (EventLogRecord) reader.ReadEvent();
             // Current keeps the last built event after the end, because it is only replaced when a
-            // record is read.
-            if (record != null) { current = eventBuilder(record); }
+            // record is read. The builder copies what it needs, so the record is released at once.
+            if (record != null) { using (record) { current = eventBuilder(record); } }
             return record != null;
         }
 

@@ -152,7 +152,10 @@ namespace System.Diagnostics.Eventing.Reader
         }
     }
 
-    public class EventLogRecord
+    /// <summary>
+    /// A record read from a stand-in log; it holds no native handle, so Dispose has nothing to free.
+    /// </summary>
+    public class EventLogRecord : IDisposable
     {
         private readonly StoredRecord record;
 
@@ -185,6 +188,10 @@ namespace System.Diagnostics.Eventing.Reader
             return propertySelector.Names.Select(name => record.Data.Where(d => d.Name == name)
                 .Select(d => Convert.ChangeType(d.Value, Type.GetType(d.Type), CultureInfo.InvariantCulture))
                 .FirstOrDefault()).ToList();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
