@@ -87,10 +87,11 @@ namespace Evvofen.Logging.Helpers
 		{
 			fullQuery = query;
 			// Items are cleared before the fetch, so the list stays empty until the fetch
-			// completes or if it throws.
-			this.Items.Clear();
+			// completes or if it throws; a fetch overtaken by a Reset adds nothing.
+			this.Clear();
 			await query.RefreshAsync();
-			this.FullUpdate(query);
+			if (query == fullQuery)
+				this.FullUpdate(query);
 		}
 
 		public async Task RefreshPartialAsync()
@@ -102,7 +103,8 @@ namespace Evvofen.Logging.Helpers
 		{
 			partialQuery = query;
 			await query.RefreshAsync();
-			this.PartialUpdate(query);
+			if (query == partialQuery)
+				this.PartialUpdate(query);
 		}
 
 		public void Reset(WebQuery<T> fullQuery)
@@ -115,7 +117,7 @@ namespace Evvofen.Logging.Helpers
 			this.fullQuery = fullQuery;
 			this.partialQuery = partialQuery;
 			this.LastRefreshed = DateTime.MinValue;
-			this.Items.Clear();
+			this.Clear();
 		}
 
 		/// <summary>

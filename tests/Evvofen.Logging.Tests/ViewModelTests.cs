@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
@@ -53,6 +56,40 @@ namespace Evvofen.Logging.Tests
             Assert.Equal(DateTime.MinValue, faults[0].FirstOccurredDateTime);
             Assert.True(alarms.Single().Active);
             Assert.True(zones.Single().Faulted);
+        }
+
+        [Fact]
+        public async Task AResetDropsAFetchStillUnderWayAndTellsBindingsTheListIsEmpty()
+        {
+            string slow = "localhost:" + LogService.FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://" + slow + "/");
+            listener.Start();
+            try
+            {
+                var faults = new CurrentFaults(CurrentFaults.BuildQuery(slow));
+                var request = listener.GetContextAsync();
+                var pending = faults.RefreshFullAsync();
+                faults.Reset(CurrentFaults.BuildQuery(address));
+                var context = await request;
+                byte[] old = Encoding.UTF8.GetBytes("{\"faults\":[{\"id\":\"OLD\"}]}");
+                context.Response.OutputStream.Write(old, 0, old.Length);
+                context.Response.Close();
+                await pending;
+                Assert.Empty(faults);
+
+                await faults.RefreshFullAsync();
+                Assert.Equal(2, faults.Count);
+                int resets = 0;
+                faults.CollectionChanged += (o, e) => resets += e.Action == NotifyCollectionChangedAction.Reset ? 1 : 0;
+                faults.Reset(CurrentFaults.BuildQuery(slow));
+                Assert.Equal(1, resets);
+                Assert.Empty(faults);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
 
         [Fact]
