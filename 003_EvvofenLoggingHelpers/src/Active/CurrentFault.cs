@@ -22,11 +22,11 @@ namespace Evvofen.Logging.Helpers.Active
 			if (Equals(other))
 				return 0;
 
-			// non-null values come after null values.
+			// non-null values come after null values, and two blank ids tie.
 			if (other == null || string.IsNullOrWhiteSpace(other.Id))
-				return 1;
+				return other != null && string.IsNullOrWhiteSpace(Id) ? 0 : 1;
 
-			return Id.CompareTo(other.Id);
+			return string.IsNullOrWhiteSpace(Id) ? -1 : Id.CompareTo(other.Id);
 		}
 
 		bool IEquatable<CurrentFault>.Equals(CurrentFault other)
@@ -56,7 +56,7 @@ namespace Evvofen.Logging.Helpers.Active
 				return false;
 
 			// Verify only Id values
-			return Id.Equals(other.Id);
+			return string.Equals(Id, other.Id);
 		}
 	}
 }

@@ -16,18 +16,19 @@ namespace Evvofen.Logging.Helpers.Active
 		}
 
 		/// <summary>
-		/// Equal ids give 0; an other that is null or has a blank id sorts before this one.
+		/// Equal ids give 0, as do two blank ids; an other that is null or has a blank id sorts
+		/// before this one.
 		/// </summary>
 		int IComparable<LaunchableAlarm>.CompareTo(LaunchableAlarm other)
 		{
 			if (Equals(other))
 				return 0;
 
-			// non-null values come after null values.
+			// non-null values come after null values, and two blank ids tie.
 			if (other == null || string.IsNullOrWhiteSpace(other.Id))
-				return 1;
+				return other != null && string.IsNullOrWhiteSpace(Id) ? 0 : 1;
 
-			return Id.CompareTo(other.Id);
+			return string.IsNullOrWhiteSpace(Id) ? -1 : Id.CompareTo(other.Id);
 		}
 
 		public override bool Equals(object obj)
@@ -52,7 +53,7 @@ namespace Evvofen.Logging.Helpers.Active
 				return false;
 
 			// Verify only Id values
-			return Id.Equals(other.Id);
+			return string.Equals(Id, other.Id);
 		}
 	}
 }
