@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
 using System.IO;
 using System.Linq;
+using Evvofen.Logging.Etw;
 
 namespace Evvofen.Logging.Service
 {
@@ -22,10 +23,10 @@ namespace Evvofen.Logging.Service
   </Query>
 </QueryList>",
              "{0}" // This range is left open for interpolation of the number of ms to search...
-             , 1   // Started Event
-             , 2   // Remove Requested Event
-             , 3   // Activated Event
-             , 4   // Deactivated Event
+             , AnnouncementLogEventSource.AnnouncementScheduledEventId   // Started Event
+             , AnnouncementLogEventSource.AnnouncementRemovedEventId     // Remove Requested Event
+             , AnnouncementLogEventSource.AnnouncementRoutedEventId      // Activated Event
+             , AnnouncementLogEventSource.AnnouncementRouteEndedEventId  // Deactivated Event
         );
 
         public Stream GetAnnouncements(int minutes, bool compress)
@@ -43,7 +44,7 @@ namespace Evvofen.Logging.Service
                     // Builders may hand back the same instance on every call, so copy what is
                     // needed before the next MoveNext.
                     eventRecord = eventEnumerator.Current;
-                    if (eventRecord.EventTypeId == 1)   // Started Event
+                    if (eventRecord.EventTypeId == AnnouncementLogEventSource.AnnouncementScheduledEventId)   // Started Event
                     {
                         announcement = new Announcement(eventRecord);
                         // Add throws if a Started event arrives for an id that is already present,
@@ -75,16 +76,16 @@ namespace Evvofen.Logging.Service
 
             switch (eventRecord.EventTypeId)
             {
-                case 2:    // Remove Requested Event
+                case AnnouncementLogEventSource.AnnouncementRemovedEventId:    // Remove Requested Event
                     group.RemovedTime = eventRecord.EventCreationTime;
                     break;
 
-                case 3:    // StartPlayback Activated Event
+                case AnnouncementLogEventSource.AnnouncementRoutedEventId:    // StartPlayback Activated Event
                     playInstance = new Announcement.Activation(eventRecord);
                     group.ActivationCollection.Add(playInstance);
                     break;
 
-                case 4:    // StartPlayback Deactivated Event
+                case AnnouncementLogEventSource.AnnouncementRouteEndedEventId:    // StartPlayback Deactivated Event
                     // A deactivation closes the most recent activation, whatever its play instance
                     // is. This relies on records arriving in log order.
                     var existingActivation = group.ActivationCollection.LastOrDefault();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
 using System.IO;
+using Evvofen.Logging.Etw;
 
 namespace Evvofen.Logging.Service
 {
@@ -20,8 +21,8 @@ namespace Evvofen.Logging.Service
   </Query>
 </QueryList>",
              "{0}" // This range is left open for interpolation of the number of ms to search...
-             , 1   // fault occurred
-             , 2   // fault cleared
+             , FaultLogEventSource.FaultOccurredEventId
+             , FaultLogEventSource.FaultClearedEventId
         );
 
         /// <summary>
@@ -43,14 +44,14 @@ namespace Evvofen.Logging.Service
                     eventRecord = eventEnumerator.Current;
                     switch (eventRecord.EventTypeId)
                     {
-                        case 1:     // fault occurred
+                        case FaultLogEventSource.FaultOccurredEventId:
                             fault = new Fault(eventRecord) {OccurredTime = eventRecord.EventCreationTime};
                             // Add throws if a fault id occurs twice in the window, or if a cleared
                             // record for it came first.
                             faultLog.Add(fault.FaultId, fault);
                             break;
 
-                        case 2:     // fault cleared
+                        case FaultLogEventSource.FaultClearedEventId:
                             // A clear whose occurrence lies outside the window creates a Fault
                             // with no OccurredTime.
                             if (!faultLog.TryGetValue(eventRecord.FaultId, out fault))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
 using System.IO;
 using System.Linq;
+using Evvofen.Logging.Etw;
 
 namespace Evvofen.Logging.Service
 {
@@ -22,7 +23,7 @@ namespace Evvofen.Logging.Service
   </Query>
 </QueryList>",
              "{0}"                              // This range is left open for interpolation of the number of ms to search...
-             , 2                                // Set type of event to query
+             , ZoneActivityLogEventSource.ZoneBulkStateChangedEventId // Set type of event to query
         );
 
         /// <summary>
@@ -37,7 +38,7 @@ namespace Evvofen.Logging.Service
   </Query>
 </QueryList>",
              "{0}"                              // This range is left open for interpolation of the number of ms to search...
-             , 3                                // Alarm state type of event to query
+             , ControllerEventSource.AlarmStateChangedEventId // Alarm state type of event to query
         );
 
         /// <summary>

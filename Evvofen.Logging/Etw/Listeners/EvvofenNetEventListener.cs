@@ -26,7 +26,7 @@ namespace Evvofen.Logging.Etw.Listeners
         protected override void OnEventSourceCreated(EventSource eventSource)
         {
             // Only this source is enabled; all of its events at every level reach OnEventWritten.
-            if ("EVVOFENAudio-EN54-EVVOFENNet".Equals(eventSource.Name))
+            if (EvvofenNetEventSource.EvvofenNetEventSourceName.Equals(eventSource.Name))
             {
                 EnableEvents(eventSource, EventLevel.Verbose);
             }
@@ -42,16 +42,14 @@ namespace Evvofen.Logging.Etw.Listeners
             DateTime dateTime = DateTime.Now;
             //Determine direction
             MessageDirection direction;
-            // Event ids 1 and 2 are the only ones mapped; any other id from the source throws.
+            // Only the received and sent message ids are mapped; any other id from the source throws.
             switch (eventData.EventId)
             {
-                //Message received
-                case 1:
+                case EvvofenNetEventSource.ReceivedMessageEventId:
                     direction = MessageDirection.Received;
                     break;
 
-                //Message sent
-                case 2:
+                case EvvofenNetEventSource.SentMessageEventId:
                     direction = MessageDirection.Sent;
                     break;
 
