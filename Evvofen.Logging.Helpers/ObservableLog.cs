@@ -136,8 +136,7 @@ namespace Evvofen.Logging.Helpers
 
 			// Items is modified directly, which raises no events, so one Reset notification lets
 			// bindings reload the whole list.
-			NotifyCollectionChangedEventArgs resetArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-			this.OnCollectionChanged(resetArgs);
+			this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
 		/// <summary>
@@ -156,8 +155,7 @@ namespace Evvofen.Logging.Helpers
 					Items.Insert(~index, item);
 			}
 
-			NotifyCollectionChangedEventArgs resetArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-			this.OnCollectionChanged(resetArgs);
+			this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
 		/// <summary>

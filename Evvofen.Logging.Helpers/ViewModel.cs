@@ -54,7 +54,6 @@ namespace Evvofen.Logging.Helpers
 		    ActiveLaunchableAlarms = new LaunchableAlarms(LaunchableAlarms.BuildQuery(CurrentControllerAddress)) { AutoUpdateFrequency = this.DataViewModel.Data.CurrentLogFetchFrequency };
 		    ActiveZoneStatus = new ActiveZoneStatusCollection(ActiveZoneStatusCollection.BuildQuery(CurrentControllerAddress)) { AutoUpdateFrequency = this.DataViewModel.Data.CurrentLogFetchFrequency };
 
-			string sourceIpAddress = CurrentControllerAddress;
 			int initialFetchSize = this.DataViewModel.Data.ArchivedLogsInitialFetchMinutes;
 			int periodicFetchSize = this.DataViewModel.Data.ArchivedLogsPartialFetchhMinutes;
 			bool useCompression = this.DataViewModel.Data.ArchivedLogsUserCompression;
@@ -62,12 +61,12 @@ namespace Evvofen.Logging.Helpers
 
 			// Each archived log gets an initial query for the longer window and a partial query
 			// for the shorter periodic window.
-			ArchivedFaults = new ArchivedFaults(ArchivedFaults.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedFaults.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
-			ArchivedAnnouncementsViewModel = new ArchivedAnnouncementsViewModel(sourceIpAddress, initialFetchSize, periodicFetchSize, useCompression, autoFetchFrequency);		
-			ArchivedAlarms = new ArchivedAlarms(ArchivedAlarms.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedAlarms.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
-			ArchivedZones = new ArchivedZones(ArchivedZones.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedZones.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
-		    ArchivedDataChangesViewModel = new ArchivedDataChangesViewModel(sourceIpAddress, initialFetchSize, periodicFetchSize, useCompression, autoFetchFrequency);
-		    ArchivedUserActivity = new ArchivedUserActivity(ArchivedUserActivity.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedUserActivity.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
+			ArchivedFaults = new ArchivedFaults(ArchivedFaults.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedFaults.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
+			ArchivedAnnouncementsViewModel = new ArchivedAnnouncementsViewModel(CurrentControllerAddress, initialFetchSize, periodicFetchSize, useCompression, autoFetchFrequency);		
+			ArchivedAlarms = new ArchivedAlarms(ArchivedAlarms.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedAlarms.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
+			ArchivedZones = new ArchivedZones(ArchivedZones.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedZones.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
+		    ArchivedDataChangesViewModel = new ArchivedDataChangesViewModel(CurrentControllerAddress, initialFetchSize, periodicFetchSize, useCompression, autoFetchFrequency);
+		    ArchivedUserActivity = new ArchivedUserActivity(ArchivedUserActivity.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedUserActivity.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression)) { AutoUpdateFrequency = autoFetchFrequency };
         }
 
 		/// <summary>
@@ -85,16 +84,15 @@ namespace Evvofen.Logging.Helpers
 			ActiveFaults.Reset(CurrentFaults.BuildQuery(CurrentControllerAddress));
 		    ActiveLaunchableAlarms.Reset(LaunchableAlarms.BuildQuery(CurrentControllerAddress));
 		    ActiveZoneStatus.Reset(ActiveZoneStatusCollection.BuildQuery(CurrentControllerAddress));
-			string sourceIpAddress = CurrentControllerAddress;
 			int initialFetchSize = this.DataViewModel.Data.ArchivedLogsInitialFetchMinutes;
 			int periodicFetchSize = this.DataViewModel.Data.ArchivedLogsPartialFetchhMinutes;
 			bool useCompression = this.DataViewModel.Data.ArchivedLogsUserCompression;
-			ArchivedFaults.Reset(ArchivedFaults.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedFaults.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
-			ArchivedAnnouncementsViewModel.Reset(sourceIpAddress, initialFetchSize, periodicFetchSize, useCompression);		
-			ArchivedAlarms.Reset(ArchivedAlarms.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedAlarms.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
-			ArchivedZones.Reset(ArchivedZones.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedZones.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
-			ArchivedDataChangesViewModel.ArchivedDataChanges.Reset(ArchivedDataChanges.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedDataChanges.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));
-			ArchivedUserActivity.Reset(ArchivedUserActivity.BuildQuery(sourceIpAddress, initialFetchSize, useCompression), ArchivedUserActivity.BuildQuery(sourceIpAddress, periodicFetchSize, useCompression));	   
+			ArchivedFaults.Reset(ArchivedFaults.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedFaults.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression));
+			ArchivedAnnouncementsViewModel.Reset(CurrentControllerAddress, initialFetchSize, periodicFetchSize, useCompression);		
+			ArchivedAlarms.Reset(ArchivedAlarms.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedAlarms.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression));
+			ArchivedZones.Reset(ArchivedZones.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedZones.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression));
+			ArchivedDataChangesViewModel.ArchivedDataChanges.Reset(ArchivedDataChanges.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedDataChanges.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression));
+			ArchivedUserActivity.Reset(ArchivedUserActivity.BuildQuery(CurrentControllerAddress, initialFetchSize, useCompression), ArchivedUserActivity.BuildQuery(CurrentControllerAddress, periodicFetchSize, useCompression));	   
         }
 	}
 }

@@ -77,9 +77,7 @@ namespace Evvofen.Logging.Etw
             if (IsEnabled())
             {
                 // A null address would throw here before anything is logged.
-                string stringSrc = source.ToString();
-                string stringData = Stringify(data);
-                ReceivedMessage(stringSrc, objectId, messageId, messageNumber, stringData);
+                ReceivedMessage(source.ToString(), objectId, messageId, messageNumber, Stringify(data));
             }
         }
 
@@ -102,9 +100,7 @@ namespace Evvofen.Logging.Etw
         {
             if (IsEnabled())
             {
-                string stringDst = destination.ToString();
-                string stringData = Stringify(data);
-                SentMessage(stringDst, objectId, messageId, messageNumber, stringData);
+                SentMessage(destination.ToString(), objectId, messageId, messageNumber, Stringify(data));
             }
         }
 

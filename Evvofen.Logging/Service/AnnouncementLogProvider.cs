@@ -38,7 +38,6 @@ namespace Evvofen.Logging.Service
             using (var eventEnumerator = new EventEnumerator<Announcement.Event>(string.Format(queryStringFormat, timestampMS), new Announcement.Event.Builder()))
             {
                 Announcement.Event eventRecord = null;
-                Announcement announcement = null;
                 while (eventEnumerator.MoveNext())
                 {
                     // Builders may hand back the same instance on every call, so copy what is
@@ -46,10 +45,9 @@ namespace Evvofen.Logging.Service
                     eventRecord = eventEnumerator.Current;
                     if (eventRecord.EventTypeId == AnnouncementLogEventSource.AnnouncementScheduledEventId)   // Started Event
                     {
-                        announcement = new Announcement(eventRecord);
                         // Add throws if a Started event arrives for an id that is already present,
                         // including a placeholder that an earlier non-Started event created.
-                        announcmentCollection.Add(eventRecord.AnnouncementId, announcement);
+                        announcmentCollection.Add(eventRecord.AnnouncementId, new Announcement(eventRecord));
                     }
                     else { ProcessActivation(announcmentCollection, eventRecord); }
                 }
@@ -67,7 +65,6 @@ namespace Evvofen.Logging.Service
         private void ProcessActivation(Dictionary<Guid, Announcement> lookup, Announcement.Event eventRecord)
         {
             Announcement group = null;
-            Announcement.Activation playInstance = null;
             if (!lookup.TryGetValue(eventRecord.AnnouncementId, out group))
             {
                 group = new Announcement(eventRecord.EventRecordId, eventRecord.AnnouncementId);
@@ -81,8 +78,7 @@ namespace Evvofen.Logging.Service
                     break;
 
                 case AnnouncementLogEventSource.AnnouncementRoutedEventId:    // StartPlayback Activated Event
-                    playInstance = new Announcement.Activation(eventRecord);
-                    group.ActivationCollection.Add(playInstance);
+                    group.ActivationCollection.Add(new Announcement.Activation(eventRecord));
                     break;
 
                 case AnnouncementLogEventSource.AnnouncementRouteEndedEventId:    // StartPlayback Deactivated Event
